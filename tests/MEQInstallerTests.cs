@@ -51,7 +51,6 @@ namespace MultEQProInstall
             }
             finally
             {
-                File.SetAttributes(Path.Combine(target, "room.mic"), FileAttributes.Normal);
                 Directory.Delete(source, true);
                 Directory.Delete(target, true);
             }
